@@ -190,8 +190,7 @@ namespace jalravex
 		}
 
 		/// <summary>
-		/// Turns the gzip bytes into a UTF-8 string. Compressed output is not valid UTF-8, so
-		/// invalid bytes are replaced, and gunzipchaine may fail on this result.
+		/// Turns the gzip bytes into a Base64 string, which gunzipchaine reads back.
 		/// </summary>
 		public static string gzipchaine(string inputString)
 		{
@@ -209,13 +208,13 @@ namespace jalravex
 				}
 			}
 
-			return System.Text.Encoding.UTF8.GetString(compressedBytes);
+			return Convert.ToBase64String(compressedBytes);
 		}
 
 		public static string gunzipchaine(string inputString)
 		{
 			string _uncompressedString;
-			using (var compressedStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(inputString)))
+			using (var compressedStream = new MemoryStream(Convert.FromBase64String(inputString)))
 			{
 				using (var decompressorStream = new System.IO.Compression.GZipStream(compressedStream, System.IO.Compression.CompressionMode.Decompress))
 				{

@@ -134,7 +134,7 @@ namespace jalravex
             };
         }
 
-        private static string EncodeJsString(string value)
+        internal static string EncodeJsString(string value)
         {
             var sb = new System.Text.StringBuilder(value.Length);
             foreach (char c in value)

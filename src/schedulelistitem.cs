@@ -94,6 +94,9 @@ namespace jalravex
 			// hex colour, for example "0xFF112233" gives "#FF112233".
 			string stcolor = "#"+eventgarnevex.couleur.Split(new char[] { 'x' })[1];
 			Button btnlocalisationevnt = view.FindViewById<Button>(Resource.Id.localisation);
+			// A recycled row keeps the handler it got when it was made.
+			if (convertView == null)
+				btnlocalisationevnt.Click+= VoirCarte;
 			btnlocalisationevnt.Focusable=false;
 			btnlocalisationevnt.FocusableInTouchMode=false;
 			btnlocalisationevnt.Clickable=true;
@@ -102,9 +105,6 @@ namespace jalravex
 				btnlocalisationevnt.Text = eventgarnevex.location;
 				btnlocalisationevnt.SetBackgroundColor(Android.Graphics.Color.ParseColor("#88123456"));
 				btnlocalisationevnt.Visibility =  ViewStates.Visible;
-				// The handler is added each time a recycled row passes through here, so a single
-				// tap can open the map more than once.
-				btnlocalisationevnt.Click+= VoirCarte;
 			}
 			else
 			{

@@ -1,0 +1,8 @@
+using Android.Webkit;
+
+namespace jalravex
+{
+	public class WebChromeClient2 : WebChromeClient
+	{
+	}
+}
