@@ -1,5 +1,5 @@
 //------------------------------------------------------------------------------
-// Resource ids of src/Resources: made from the layouts as aapt makes them.
+// Resource ids of the layouts in src/Resources/layout, kept in the source as Xamarin keeps it.
 //------------------------------------------------------------------------------
 namespace jalravex
 {
