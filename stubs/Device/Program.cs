@@ -66,9 +66,8 @@ static void Show(View view, string indent, System.Collections.Generic.Dictionary
 {
 	if (view.Id != -1)
 	{
-		string colour = view.Background == null ? "" : " colour #" + view.Background.Color.ToString("X8");
 		string text = view is TextView t ? " \"" + t.Text?.Replace("\n", "\\n").Replace("\r", "\\r") + "\"" : "";
-		Console.WriteLine(indent + view.GetType().Name + " " + names[view.Id] + text + " " + view.Visibility + colour);
+		Console.WriteLine(indent + view.GetType().Name + " " + names[view.Id] + text + " " + view.Visibility + Colour(view));
 	}
 	if (view is WebView web)
 	{
@@ -79,9 +78,11 @@ static void Show(View view, string indent, System.Collections.Generic.Dictionary
 	else if (view is ListView list)
 		for (int i = 0; i < list.Children.Count; i++)
 		{
-			Console.WriteLine(indent + "  row " + i + ":" + (list.Children[i].Background == null ? "" : " colour #" + list.Children[i].Background.Color.ToString("X8")));
+			Console.WriteLine(indent + "  row " + i + ":" + Colour(list.Children[i]));
 			Show(list.Children[i], indent + "    ", names);
 		}
 	else if (view is ViewGroup group)
 		group.Children.ForEach(c => Show(c, indent, names));
 }
+
+static string Colour(View view) => view.Background == null ? "" : " colour #" + view.Background.Color.ToString("X8");
