@@ -126,7 +126,7 @@ namespace jalravex
 
 		public void VoirCarte(string address)
 		{
-			StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("geo:0,0?q=" + address)));
+			StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("geo:0,0?q=" + Android.Net.Uri.Encode(address))));
 		}
 
 		public void OpenTelephone(string number)

@@ -52,7 +52,15 @@ namespace jalravex
             };
 
             RequestPermissions(permissions, 0);
-            getMesure();
+        }
+
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
+        {
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            if (requestCode == 0 && grantResults.Contains(Permission.Granted))
+            {
+                getMesure();
+            }
         }
 
         System.Timers.Timer m_timerRecordaudio;
@@ -206,7 +214,7 @@ namespace jalravex
                 {
                     String stimg = "<span class='glyphicon glyphicon-camera'></span><div style='width:266px !important;margin-left:-5px;'><img src='" + App._fileThumbail.AbsolutePath + "' style='width:256px !important;' /></div><div class='btn - group' role='group aria-label='photo'><button type = 'button' class='btn btn-default clbtnphoto' title='" + App._file.AbsolutePath + "'><span class='glyphicon glyphicon-eye-open'></span></button></div><button class='btn btn-primary clbtnlegende' style='margin-left:15px;'><span class='glyphicon glyphicon-pencil'></span></button>";
                     String paramValue = "Dessin sur photo du " + DateTime.Now + "<br>Par " + m_nom + " " + m_prenom;
-                    string ParamList = string.Format("fromcsharp('{0}', \"{1}\")", paramValue, stimg);
+                    string ParamList = string.Format("fromcsharp('{0}', \"{1}\")", EncodeJsString(paramValue), EncodeJsString(stimg));
 
                     m_webView.EvaluateJavascript(ParamList, new JavaScriptResult());
                     m_evt.actionrealise.Add(paramValue + "$£€" + stimg);
@@ -216,6 +224,7 @@ namespace jalravex
             }
             catch (Exception err)
             {
+                RunOnUiThread(() => Toast.MakeText(this, err.Message, ToastLength.Short).Show());
             }
 
         }
@@ -340,7 +349,7 @@ namespace jalravex
             m_webView.Settings.AllowContentAccess = true;
             m_webView.Settings.AllowFileAccess = true;
             m_webView.Settings.AllowFileAccessFromFileURLs = true;
-            m_webView.Settings.AllowUniversalAccessFromFileURLs = true;
+            m_webView.Settings.AllowUniversalAccessFromFileURLs = false;
             m_webView.Settings.LoadWithOverviewMode = false;
             m_webView.Settings.SetRenderPriority(WebSettings.RenderPriority.High);
             m_webView.Settings.UseWideViewPort = false;
@@ -498,6 +507,8 @@ namespace jalravex
             }
             catch (Exception err)
             {
+                _recorder.Release();
+                Toast.MakeText(this, err.Message, ToastLength.Short).Show();
                 return;
             }
 
@@ -534,6 +545,7 @@ namespace jalravex
             texte.SetBackgroundDrawable(shape);
 
 
+            m_timerRecordtexte?.Dispose();
             m_timerRecordtexte = new System.Timers.Timer();
             m_timerRecordtexte.Interval = 500;
             m_timerRecordtexte.Elapsed += OnTimedEventRecordTexte;
@@ -553,6 +565,7 @@ namespace jalravex
             photo.SetBackgroundDrawable(shape);
 
 
+            m_timerRecordphoto?.Dispose();
             m_timerRecordphoto = new System.Timers.Timer();
             m_timerRecordphoto.Interval = 500;
             m_timerRecordphoto.Elapsed += OnTimedEventRecordPhoto;
@@ -620,10 +633,11 @@ namespace jalravex
 
             _recorder.Stop();
             _recorder.Reset();
+            _recorder.Release();
 
             string stimg = "<span class='glyphicon glyphicon-headphones' ></span><div class='btn - group' role='group' aria-label='audio' title='" + App._fileAudio.AbsolutePath + "'><button type = 'button' class='btn btn-default claudioplay'><span class='glyphicon glyphicon-play '></span></button><button type = 'button' class='btn btn-default claudiopause'><span class='glyphicon glyphicon-pause'></span></button><button type = 'button' class='btn btn-default claudiostop'><span class='glyphicon glyphicon-stop'></span></button></div><button class='btn btn-primary' style='margin-left:15px;'><span class='glyphicon glyphicon-pencil'></span></button>";
             String paramValue = "Enregistrement audio du " + DateTime.Now + "<br>Par " + m_nom + " " + m_prenom;
-            string ParamList = string.Format("fromcsharp('{0}', \"{1}\")", paramValue, stimg);
+            string ParamList = string.Format("fromcsharp('{0}', \"{1}\")", EncodeJsString(paramValue), EncodeJsString(stimg));
 
             m_webView.EvaluateJavascript(ParamList, new JavaScriptResult());
 
@@ -690,7 +704,7 @@ namespace jalravex
             RunOnUiThread(() =>
             {
                 String paramValue = "Enregistrement écrit du " + DateTime.Now + "<br>Par " + m_nom + " " + m_prenom;
-                string ParamList = string.Format("fromcsharp(\"{0}\", \"{1}\")", paramValue, St);
+                string ParamList = string.Format("fromcsharp(\"{0}\", \"{1}\")", EncodeJsString(paramValue), EncodeJsString(St));
                 m_webView.EvaluateJavascript(ParamList, new JavaScriptResult());
                 St = "<div style='background-color:#fff;padding:10px;border-radius:6px;color:#444;'>" + St + "</div>";
                 m_evt.actionrealise.Add(paramValue + "$£€" + St);
@@ -782,7 +796,7 @@ namespace jalravex
 
                 String stimg = "<span class='glyphicon glyphicon-camera'></span><div style='width:266px !important;margin-left:-5px;'><img src='" + App._fileThumbail.AbsolutePath + "' style='width:256px !important;' /></div><div class='btn - group' role='group aria-label='photo'><button type = 'button' class='btn btn-default btn-primary clbtnphoto' title='" + App._file.AbsolutePath + "'><span class='glyphicon glyphicon-edit'></span></button></div><button class='btn btn-primary clbtnlegende' style='margin-left:15px;'><span class='glyphicon glyphicon-tag'></span></button>";
                 String paramValue = "Prise photo du " + DateTime.Now + "<br>Par " + m_nom + " " + m_prenom;
-                string ParamList = string.Format("fromcsharp('{0}', \"{1}\")", paramValue, stimg);
+                string ParamList = string.Format("fromcsharp('{0}', \"{1}\")", EncodeJsString(paramValue), EncodeJsString(stimg));
 
                 m_webView.EvaluateJavascript(ParamList, new JavaScriptResult());
 

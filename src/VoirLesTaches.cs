@@ -73,8 +73,7 @@ namespace jalravex
 			drawable.SetStroke(3, Android.Graphics.Color.White);
 			btn.SetBackgroundDrawable(drawable);
 
-			// A new timer is created on every tap, and the Elapsed handler stops only the latest
-			// one.
+			m_timerRecordaudio?.Dispose();
 			m_timerRecordaudio = new System.Timers.Timer();
 			m_timerRecordaudio.Interval = 500;
 			m_timerRecordaudio.Elapsed += this.OnTimedEventRecordAudio;

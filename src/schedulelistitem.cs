@@ -133,7 +133,7 @@ namespace jalravex
 			Button btn = (Button) sender;
 			// A geo URI with query text lets the map app search for the address shown on the
 			// button.
-			var builder_uri = Android.Net.Uri.Parse("geo:0,0?q="+btn.Text);
+			var builder_uri = Android.Net.Uri.Parse("geo:0,0?q="+Android.Net.Uri.Encode(btn.Text));
 
 			Intent intent = new Intent(Intent.ActionView, builder_uri);
 			_activity.StartActivity (intent);

@@ -51,6 +51,7 @@ namespace Android.App
 		protected virtual void OnCreate(OS.Bundle savedInstanceState) { }
 		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 		public virtual void OnConfigurationChanged(Content.Res.Configuration newConfig) { }
+		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Content.PM.Permission[] grantResults) { }
 		internal void Create() => OnCreate(null);
 		internal void Deliver(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
@@ -63,7 +64,7 @@ namespace Android.App
 		public void StartActivity(Intent intent) => Phone.Start(intent, this, -1);
 		public void StartActivityForResult(Intent intent, int requestCode) => Phone.Start(intent, this, requestCode);
 		public void SendBroadcast(Intent intent) => Phone.Broadcasts.Add(intent.ToString());
-		public void RequestPermissions(string[] permissions, int requestCode) => Phone.Permissions.AddRange(permissions);
+		public void RequestPermissions(string[] permissions, int requestCode) => Phone.Ask(this, permissions, requestCode);
 	}
 }
 
@@ -93,6 +94,7 @@ namespace Android.Content
 namespace Android.Content.PM
 {
 	[Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
+	public enum Permission { Denied = -1, Granted = 0 }
 }
 
 namespace Android.Content.Res
@@ -139,6 +141,7 @@ namespace Android.Net
 		Uri(string text) { this.text = text; }
 		public static Uri Parse(string uriString) => new Uri(uriString);
 		public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
+		public static string Encode(string s) => System.Uri.EscapeDataString(s);
 		public string Path => text.StartsWith("file://") ? text.Substring(7) : null;
 		public override string ToString() => text;
 	}
@@ -444,6 +447,7 @@ namespace Android.Media
 		public void Start() => File.Create(path).Dispose();
 		public void Stop() { }
 		public void Reset() => path = null;
+		public void Release() { }
 	}
 
 	public class MediaPlayer : Java.Lang.Object

@@ -1,6 +1,6 @@
 // The phone's side of the stand-in: the activity stack, the UI lock, what is sent to other apps,
-// the camera and the Bluetooth meter. The device (stubs/Device) and the tests drive the app
-// through these calls, as a user and the page would.
+// the permission dialog, the camera and the Bluetooth meter. The device (stubs/Device) and the
+// tests drive the app through these calls, as a user and the page would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +25,7 @@ namespace Stubs
 		static Intent camera;
 		static Activity cameraCaller;
 		static int cameraCode;
+		static Action<bool> permissionDialog;
 
 		public static Activity Top => Stack.LastOrDefault();
 
@@ -104,6 +105,16 @@ namespace Stubs
 				throw e.InnerException;
 			}
 		}
+
+		internal static void Ask(Activity activity, string[] permissions, int requestCode)
+		{
+			Permissions.AddRange(permissions);
+			permissionDialog = granted => activity.OnRequestPermissionsResult(requestCode, permissions,
+				permissions.Select(_ => granted ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied).ToArray());
+		}
+
+		/// <summary>The user answers the permission dialog that the app opened last.</summary>
+		public static void Permit(bool granted) { lock (Ui) permissionDialog(granted); }
 
 		/// <summary>The camera app answers: copies the JPEG to the intent's output and returns Ok.</summary>
 		public static void Camera(string jpeg)

@@ -28,6 +28,8 @@ while ((line = Console.ReadLine()) != null)
 			case "camera": Phone.Camera(w[1]); break;
 			case "back": Phone.Back(); break;
 			case "ble": Phone.Ble(w[1]); break;
+			case "allow": Phone.Permit(true); break;
+			case "deny": Phone.Permit(false); break;
 			case "wait": Thread.Sleep(int.Parse(w[1])); break;
 			case "quit": Environment.Exit(0); break;
 			default: Console.WriteLine("unknown command: " + w[0]); break;

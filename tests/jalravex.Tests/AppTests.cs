@@ -31,11 +31,11 @@ namespace jalravex.Tests
 
 		public void Dispose() => Directory.Delete(storage, true);
 
-		void Launch(string modeonline)
+		void Launch(string modeonline, string nom = "Dupont")
 		{
 			new[] { Phone.Toasts, Phone.Sent, Phone.Broadcasts, Phone.Permissions }.ToList().ForEach(l => l.Clear());
 			main = (MainActivity)Phone.Launch(typeof(MainActivity).Assembly, new Dictionary<string, string> {
-				["nom"] = "Dupont", ["prenom"] = "Jean", ["idstaff"] = "3", ["idowner"] = "7", ["modeonline"] = modeonline, ["serverurl"] = "http://127.0.0.1:8080/" });
+				["nom"] = nom, ["prenom"] = "Jean", ["idstaff"] = "3", ["idowner"] = "7", ["modeonline"] = modeonline, ["serverurl"] = "http://127.0.0.1:8080/" });
 		}
 
 		static void WaitFor(Func<bool> condition)
@@ -83,12 +83,12 @@ namespace jalravex.Tests
 		{
 			Phone.Js("opencarte", "1 place Bellecour");
 			Phone.Js("opentelephone", "0612345678");
-			Assert.Equal(new[] { "android.intent.action.VIEW geo:0,0?q=1 place Bellecour", "android.intent.action.DIAL tel:0612345678" }, Phone.Sent);
+			Assert.Equal(new[] { "android.intent.action.VIEW geo:0,0?q=1%20place%20Bellecour", "android.intent.action.DIAL tel:0612345678" }, Phone.Sent);
 
 			Phone.Sent.Clear();
 			main.ShowEvents();
 			Phone.Click("localisation");
-			Assert.Equal(new[] { "android.intent.action.VIEW geo:0,0?q=12 rue des Lilas, Lyon" }, Phone.Sent);
+			Assert.Equal(new[] { "android.intent.action.VIEW geo:0,0?q=12%20rue%20des%20Lilas%2C%20Lyon" }, Phone.Sent);
 		}
 
 		[Fact]
@@ -129,11 +129,15 @@ namespace jalravex.Tests
 			Phone.Js("onValideTexte", "Salle 3 ouverte");
 			Assert.EndsWith(", \"Salle 3 ouverte\")", Scripts.Last());
 			Assert.EndsWith(">Salle 3 ouverte</div>", task.m_evt.actionrealise.Last());
+
+			Phone.Js("onValideTexte", "Porte \"B\"\nferm\u00e9e");
+			Assert.EndsWith(", \"Porte \\u0022B\\u0022\\u000aferm\u00e9e\")", Scripts.Last());
 		}
 
 		[Fact]
 		public void Photo_IsShrunkWithThumbnail_AndACancelledCameraAddsNothing()
 		{
+			Launch("true", "N'Diaye");
 			VoirLesTaches task = Open("1042");
 			Phone.Click("photobtn");
 			WaitFor(() => Phone.Sent.Any(s => s.StartsWith("android.media.action.IMAGE_CAPTURE output=file://" + App._dir.AbsolutePath)));
@@ -144,6 +148,7 @@ namespace jalravex.Tests
 			Assert.Equal("android.intent.action.MEDIA_SCANNER_SCAN_FILE file://" + App._file.AbsolutePath, Phone.Broadcasts.Single());
 			Assert.Equal(2, task.m_evt.actionrealise.Count);
 			Assert.Contains(App._fileThumbail.AbsolutePath, task.m_evt.actionrealise[1]);
+			Assert.Contains("Par N\\u0027Diaye Jean', \"", Scripts.Last());
 
 			Phone.Sent.Clear();
 			Phone.Click("photobtn");
@@ -168,17 +173,20 @@ namespace jalravex.Tests
 		[Fact]
 		public void Drawing_IsSavedAsANewPhoto()
 		{
+			Launch("true", "N'Diaye");
 			VoirLesTaches task = Open("1042");
 			Phone.Js("savedataurl", "data:image/jpeg;base64," + Convert.ToBase64String(File.ReadAllBytes(Jpeg(300, 200, System.IO.Path.Combine(storage, "d.jpg")))));
 			Assert.Equal(300, BitmapFactory.DecodeFile(App._file.AbsolutePath).Width);
 			Assert.True(File.Exists(App._fileThumbail.AbsolutePath));
 			Assert.StartsWith("Dessin sur photo du ", task.m_evt.actionrealise.Last());
 			Assert.StartsWith("fromcsharp('Dessin sur photo du ", Scripts.Last());
+			Assert.Contains("Par N\\u0027Diaye Jean', \"", Scripts.Last());
 		}
 
 		[Fact]
 		public void Audio_RecordsUntilTheSecondTap_ThenPlays()
 		{
+			Launch("true", "N'Diaye");
 			VoirLesTaches task = Open("1042");
 			Phone.Click("recordbtn");
 			Assert.Equal((ViewStates.Invisible, "    00:00:00"), (Phone.View("photobtn").Visibility, ((TextView)Phone.View("tvlogo")).Text));
@@ -188,6 +196,7 @@ namespace jalravex.Tests
 			Phone.Click("recordbtn");
 			Assert.Equal((ViewStates.Visible, "garneVex"), (Phone.View("photobtn").Visibility, ((TextView)Phone.View("tvlogo")).Text));
 			Assert.Contains("title='" + App._fileAudio.AbsolutePath + "'", task.m_evt.actionrealise.Last());
+			Assert.Contains("Par N\\u0027Diaye Jean', \"", Scripts.Last());
 
 			Phone.Js("playaudio", App._fileAudio.AbsolutePath);
 			Assert.True(task._player.IsPlaying);
@@ -204,6 +213,15 @@ namespace jalravex.Tests
 			Open("1042");
 			Phone.Js("connecttodevice");
 			Assert.Equal(new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" }, Phone.Permissions);
+			Thread.Sleep(300);
+			Phone.Ble("20.0\r\n");
+			Phone.Permit(false);
+			Thread.Sleep(300);
+			Phone.Ble("20.5\r\n");
+			Assert.DoesNotContain(Scripts, s => s.StartsWith("fromcsharptelemesure"));
+
+			Phone.Js("connecttodevice");
+			Phone.Permit(true);
 			WaitFor(() => { Phone.Ble("21.5\r\n"); return Scripts.Contains("fromcsharptelemesure('21.5')"); });
 		}
 
