@@ -40,7 +40,7 @@ namespace jalravex
 
         public void ConnectToDevice()
         {
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 getMesure();
                 return;
@@ -779,7 +779,7 @@ namespace jalravex
 
             if (requestCode == 10)
             {
-                if (resultCode == 0)
+                if (resultCode == Result.Canceled)
                 {
                     return;
                 }
