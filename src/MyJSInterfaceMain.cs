@@ -84,8 +84,6 @@ namespace jalravex
     {
         public void OnReceiveValue(Java.Lang.Object result)
         {
-            Java.Lang.String j_string = (Java.Lang.String)result;
-
         }
 
     }

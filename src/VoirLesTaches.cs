@@ -350,7 +350,6 @@ namespace jalravex
             m_webView.Settings.AllowFileAccess = true;
             m_webView.Settings.AllowFileAccessFromFileURLs = true;
             m_webView.Settings.AllowUniversalAccessFromFileURLs = false;
-            m_webView.Settings.LoadWithOverviewMode = false;
             m_webView.Settings.SetRenderPriority(WebSettings.RenderPriority.High);
             m_webView.Settings.UseWideViewPort = false;
             m_webView.Settings.SetSupportMultipleWindows(true);

@@ -50,7 +50,7 @@ namespace jalravex
 			txtclient.Text = "Client: " + _evt.titre;
 			txtobjet.Text = "Objet: " + _evt.descriptionprojet;
 
-			((TextView)FindViewById<EditText>(Resource.Id.commentaireevenement)).Text = "\r\n";
+			FindViewById<EditText>(Resource.Id.commentaireevenement).Text = "\r\n";
 			ImageButton btn = FindViewById<ImageButton>(Resource.Id.btnaudio);
 
 			btn.Click += this.RecordAudio;
@@ -117,13 +117,13 @@ namespace jalravex
 			Intent resultIntent = new Intent(this, typeof(MainActivity));
 			resultIntent.PutExtra("event", m_idEvent);
 
-			((TextView)txtedit).Text = ((TextView)txtedit).Text.Replace("\r\n", "<br>");
-			((TextView)txtedit).Text = ((TextView)txtedit).Text.Replace("\r", "<br>");
-			((TextView)txtedit).Text = ((TextView)txtedit).Text.Replace("\n", "<br>");
+			txtedit.Text = txtedit.Text.Replace("\r\n", "<br>");
+			txtedit.Text = txtedit.Text.Replace("\r", "<br>");
+			txtedit.Text = txtedit.Text.Replace("\n", "<br>");
 
 			// The result is sent to MainActivity as HTML: the date and author line, followed by
 			// the comment.
-			resultIntent.PutExtra("description",txt1.Text+" <br>"+((TextView)txtedit).Text);
+			resultIntent.PutExtra("description",txt1.Text+" <br>"+txtedit.Text);
 
 			SetResult (Result.Ok, resultIntent);
 			Finish ();
@@ -257,7 +257,6 @@ namespace jalravex
 	{
 		public void OnReceiveValue(Java.Lang.Object result)
 		{
-			Java.Lang.String v = (Java.Lang.String)result;
 		}
 	}
 
