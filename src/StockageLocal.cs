@@ -162,10 +162,10 @@ namespace jalravex
 					// otherwise at the first completed action.
 					_evt.description = stevent.Split(new string[] { "evt.description" }, StringSplitOptions.None)[1].Split(new String[] { "Voir les tâches:" }, StringSplitOptions.None)[0];
 					_evt.description = _evt.description.Split(new string[] { "evt.actionrealise" }, StringSplitOptions.None)[0];
-					string[] tabText1 = stevent.Split(new string[] { "evt.actionrealise" }, StringSplitOptions.None);
-					System.Collections.Generic.List<string> testlst = new System.Collections.Generic.List<string>();
+					string[] tabactions = stevent.Split(new string[] { "evt.actionrealise" }, StringSplitOptions.None);
+					System.Collections.Generic.List<string> lstactions = new System.Collections.Generic.List<string>();
 					int i = 0;
-					foreach (string atext1 in tabText1)
+					foreach (string staction in tabactions)
 					{
 					i++;
 					// Index 0 holds everything before the first action marker, so it is skipped.
@@ -173,10 +173,10 @@ namespace jalravex
 					if(i>1)
 					{
 
-						testlst.Add(atext1);
+						lstactions.Add(staction);
 					}
 					}
-					_evt.actionrealise = testlst;
+					_evt.actionrealise = lstactions;
 					fichier.Close();
 			}
 
@@ -253,22 +253,22 @@ namespace jalravex
 					_evt.descriptionprojet = stevent.Split(new string[] { "evt._descriptionprojet" }, StringSplitOptions.None)[1].Split(new String[] { "evt.description" }, StringSplitOptions.None)[0];
 					_evt.description = stevent.Split(new string[] { "evt.description" }, StringSplitOptions.None)[1].Split(new String[] { "Voir les tâches:" }, StringSplitOptions.None)[0];
 					_evt.description = _evt.description.Split(new string[] { "evt.actionrealise" }, StringSplitOptions.None)[0];
-					string[] tabText1 = stevent.Split(new string[] { "evt.actionrealise" }, StringSplitOptions.None);
-					System.Collections.Generic.List<string> testlst = new System.Collections.Generic.List<string>();
+					string[] tabactions = stevent.Split(new string[] { "evt.actionrealise" }, StringSplitOptions.None);
+					System.Collections.Generic.List<string> lstactions = new System.Collections.Generic.List<string>();
 					int i = 0;
-					foreach (string atext1 in tabText1)
+					foreach (string staction in tabactions)
 					{
 						i++;
 						if(i>1)
 						{
-							var text = atext1;
+							var text = staction;
 							// Unlike StockReadEvent, each action is also cut at "Voir les
 							// tâches:".
 							text = text.Split(new string[] { "Voir les tâches:" }, StringSplitOptions.None)[0];
-							testlst.Add(text);
+							lstactions.Add(text);
 						}
 					}
-					_evt.actionrealise = testlst;
+					_evt.actionrealise = lstactions;
 			}
 			catch(Exception ex)
 			{

@@ -807,18 +807,18 @@ namespace jalravex
 
         private void SauvegardeSignature(object sender, EventArgs eventArgs)
         {
-            TextView m_tvdescription = FindViewById<TextView>(Resource.Id.textView1);
-            EditText ms = FindViewById<EditText>(Resource.Id.editTextSignatureDescription);
+            TextView tvdescription = FindViewById<TextView>(Resource.Id.textView1);
+            EditText txtedit = FindViewById<EditText>(Resource.Id.editTextSignatureDescription);
 
             var intent = new Intent(this, typeof(MainActivity));
             intent.PutExtra("event", m_idEvent);
 
 
-            ms.Text = ms.Text.Replace("\r\n", "<br>");
-            ms.Text = ms.Text.Replace("\r", "<br>");
-            ms.Text = ms.Text.Replace("\n", "<br>");
+            txtedit.Text = txtedit.Text.Replace("\r\n", "<br>");
+            txtedit.Text = txtedit.Text.Replace("\r", "<br>");
+            txtedit.Text = txtedit.Text.Replace("\n", "<br>");
 
-            intent.PutExtra("description", m_tvdescription.Text + " <br>" + ms.Text);
+            intent.PutExtra("description", tvdescription.Text + " <br>" + txtedit.Text);
 
 
 

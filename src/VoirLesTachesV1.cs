@@ -80,12 +80,12 @@ namespace jalravex
 			m_timerRecordaudio.Enabled = true;
 			m_timerRecordaudio.Start();
 
-			TextView txt1 = FindViewById<TextView>(Resource.Id.description);
+			TextView txtdescription = FindViewById<TextView>(Resource.Id.description);
 
 			string text = "<a href='http://tasks.example'>Enregistrement audio</a> le "+DateTime.Now+"<br>";
-			text = text +txt1.Text;
-			txt1.TextFormatted = Android.Text.Html.FromHtml (text);
-			txt1.AutoLinkMask = Android.Text.Util.MatchOptions.All;
+			text = text +txtdescription.Text;
+			txtdescription.TextFormatted = Android.Text.Html.FromHtml (text);
+			txtdescription.AutoLinkMask = Android.Text.Util.MatchOptions.All;
 
 		}
 
@@ -112,7 +112,7 @@ namespace jalravex
 		private void SauvegardeSignature(Object sender, EventArgs eventArgs)
 		{
 			
-			TextView txt1 = FindViewById<TextView>(Resource.Id.date);
+			TextView txtdate = FindViewById<TextView>(Resource.Id.date);
 			EditText txtedit = FindViewById<EditText>(Resource.Id.commentaireevenement);
 			Intent resultIntent = new Intent(this, typeof(MainActivity));
 			resultIntent.PutExtra("event", m_idEvent);
@@ -123,7 +123,7 @@ namespace jalravex
 
 			// The result is sent to MainActivity as HTML: the date and author line, followed by
 			// the comment.
-			resultIntent.PutExtra("description",txt1.Text+" <br>"+txtedit.Text);
+			resultIntent.PutExtra("description",txtdate.Text+" <br>"+txtedit.Text);
 
 			SetResult (Result.Ok, resultIntent);
 			Finish ();
